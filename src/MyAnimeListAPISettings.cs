@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class MyAnimeListAPISettings
+{
+    /// <summary>
+    /// A const is compiled into every caller, so they must be rebuilt when this changes.
+    /// </summary>
+    public const string CLIENT_ID = "YOUR_CLIENT_ID";
+}
