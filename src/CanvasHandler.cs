@@ -47,8 +47,9 @@ public class CanvasHandler : MonoBehaviour
     void InstantKill(CanvasGroup panel)
     {
         panel.alpha = 0;
-        panel.gameObject.SetActive(false);
+        // Buttons under an inactive panel are not found, so they are killed first.
         KillButtons(panel);
+        panel.gameObject.SetActive(false);
     }
 
     void KillButtons(CanvasGroup panel)

@@ -32,8 +32,8 @@ public class Dealer : MonoBehaviour
         // and by four.
         var limit = players == 3 ? 30 : 32;
         
-        UnityWebRequest www = UnityWebRequest.Get($"https://api.myanimelist.net/v2/anime/ranking?ranking_type=tv&limit={limit}&fields=rank,start_date,num_episodes,popularity,mean");
-        www.SetRequestHeader("X-MAL-CLIENT-ID", "YOUR_CLIENT_ID");
+        UnityWebRequest www = UnityWebRequest.Get($"{MyAnimeListAPISettings.API_URL}/anime/ranking?ranking_type=tv&limit={limit}&fields=rank,start_date,num_episodes,popularity,mean");
+        www.SetRequestHeader("X-MAL-CLIENT-ID", MyAnimeListAPISettings.CLIENT_ID);
         yield return www.SendWebRequest();
 
         if (www.result != UnityWebRequest.Result.Success)

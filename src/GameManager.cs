@@ -198,7 +198,7 @@ public class GameManager : MonoBehaviour
         switch (roundCategories)
         {
             case RoundCategories.LOWEST_EPISODE:
-                return "Least Epsiodes";
+                return "Least Episodes";
             case RoundCategories.LOWEST_RATING:
                 return "Lowest Rating";
             case RoundCategories.LOWEST_YEAR:
