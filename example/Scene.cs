@@ -37,8 +37,11 @@ public class Scene
         {
             var player = Child(root, $"Player {i}");
             var hand = Child(player, "Hand").AddComponent<PlayingHand>();
-            // Only the person's hand takes pointer input.
-            hand.gameObject.tag = i == 0 ? "Player" : "Untagged";
+            if (i == 0)
+            {
+                // Only the person's hand takes pointer input.
+                hand.gameObject.tag = "Player";
+            }
             hands[i] = hand.transform;
             decks[i] = Child(player, "Deck").AddComponent<PlayingDeck>().transform;
             if (i > 0)
@@ -83,8 +86,9 @@ public class Scene
         var results = Panel(canvas, "Results", ("New Game", gameManager.NewGame));
         var display = Child(results.gameObject, "Text");
         display.AddComponent<TextMeshProUGUI>();
-        Set(display.AddComponent<ResultsDisplay>(), "gameManager", gameManager);
-        Set(display.GetComponent<ResultsDisplay>(), "winningDecks", decks.ToList());
+        var resultsDisplay = display.AddComponent<ResultsDisplay>();
+        Set(resultsDisplay, "gameManager", gameManager);
+        Set(resultsDisplay, "winningDecks", decks.ToList());
         Set(canvas, "ResultsPanel", results);
         root.SetActive(true);
     }

@@ -36,7 +36,8 @@ namespace MyAnimeListServer
             {
                 while (listener.IsListening)
                 {
-                    Answer(await listener.GetContextAsync());
+                    var context = await listener.GetContextAsync();
+                    _ = Task.Run(() => Answer(context));
                 }
             });
             return listener;
