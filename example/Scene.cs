@@ -189,9 +189,9 @@ public class Scene
         screen.AppendLine($"Main deck: {mainDeck.childCount} cards");
         for (int i = 0; i < gameManager.GetNumberOfPlayers(); i++)
         {
-            screen.AppendLine($"{(i == 0 ? "You" : $"Computer {i}")}: {hands[i].childCount} in hand, won {decks[i].childCount}: {Show(decks[i])}");
+            screen.AppendLine($"{(i == 0 ? "You" : $"Computer {i}")}: {hands[i].childCount} in hand, won {decks[i].childCount}: {ShowPile(decks[i])}");
         }
-        screen.AppendLine($"Pot: {Show(potDeck)}");
+        screen.AppendLine($"Pot: {ShowPile(potDeck)}");
         screen.AppendLine("Your hand:");
         var hand = hands[0];
         for (int i = 0; i < hand.childCount; i++)
@@ -213,7 +213,7 @@ public class Scene
         return $"{texts[0]} ({texts[1]}, {texts[2]} episodes, rated {texts[3]})";
     }
 
-    static string Show(Transform pile)
+    static string ShowPile(Transform pile)
     {
         return string.Join("; ", pile.GetComponentsInChildren<Card>().Select(Show));
     }
