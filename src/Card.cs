@@ -66,7 +66,7 @@ public class Card : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IP
 
     IEnumerator DownloadImage(string imageURL)
     {
-        UnityWebRequest www = UnityWebRequestTexture.GetTexture(imageURL);
+        using UnityWebRequest www = UnityWebRequestTexture.GetTexture(imageURL);
         yield return www.SendWebRequest();
 
         // On a failed download the card keeps its prefab material and the game carries on.

@@ -21,24 +21,25 @@ public class Dealer : MonoBehaviour
     }
 
     [Button]
-    public void LoadCards(int players,System.Action callback)
+    public void LoadCards(int players,System.Action callback,System.Action failed)
     {
-        StartCoroutine(LoadCardsRoutine(players,callback));
+        StartCoroutine(LoadCardsRoutine(players,callback,failed));
     }
 
-    IEnumerator LoadCardsRoutine(int players,System.Action callback)
+    IEnumerator LoadCardsRoutine(int players,System.Action callback,System.Action failed)
     {
         // Three players get 30 cards, divisible by three; other counts get 32, divisible by two
         // and by four.
         var limit = players == 3 ? 30 : 32;
         
-        UnityWebRequest www = UnityWebRequest.Get($"{MyAnimeListAPISettings.API_URL}/anime/ranking?ranking_type=tv&limit={limit}&fields=rank,start_date,num_episodes,popularity,mean");
+        using UnityWebRequest www = UnityWebRequest.Get($"{MyAnimeListAPISettings.API_URL}/anime/ranking?ranking_type=tv&limit={limit}&fields=rank,start_date,num_episodes,popularity,mean");
         www.SetRequestHeader("X-MAL-CLIENT-ID", MyAnimeListAPISettings.CLIENT_ID);
         yield return www.SendWebRequest();
 
         if (www.result != UnityWebRequest.Result.Success)
         {
             Debug.Log(www.error);
+            failed.Invoke();
         }
         else
         {
@@ -59,8 +60,7 @@ public class Dealer : MonoBehaviour
             }
             // Gives card images and spawn movement three seconds before dealing starts.
             yield return new WaitForSeconds(3);
-            // The callback runs only on success; a failed request leaves the game waiting in
-            // category select.
+            // The callback runs only on success; a failed request runs failed instead.
             callback.Invoke();
 
         }

@@ -184,13 +184,14 @@ public class GameManager : MonoBehaviour
         {
             Players[i].GetComponentInChildren<ComputerBrain>().Reset();
         }
+        // A failed load goes back to player select, whose buttons load again.
         dealer.LoadCards(players,() => {
             for (int i = 0; i < players; i++)
             {
                 DealToPlayer(i,4);
             }
             NextPhase();
-        });
+        }, () => gameState = GameState.PRE_GAME);
     }
 
     public string GetCurrentCategory()

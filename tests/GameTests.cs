@@ -111,7 +111,7 @@ public class GameTests
     }
 
     [Fact]
-    public void AFailedLoadIsLoggedAndDealsNothing()
+    public void AFailedLoadIsLoggedDealsNothingAndPlayerSelectLoadsAgain()
     {
         var log = new StringWriter();
         Console.SetError(log);
@@ -120,6 +120,11 @@ public class GameTests
         Assert.NotEmpty(log.ToString());
         Assert.Equal(0, scene.mainDeck.childCount + scene.hands.Sum(h => h.childCount));
         Assert.False(Shows("Category Select"));
+
+        MyAnimeListAPISettings.API_URL = Address;
+        Start(3, 0);
+        Assert.Equal(new[] { 4, 4, 4, 0 }, scene.hands.Select(h => h.childCount));
+        Assert.True(Shows("Category Select"));
     }
 
     [Fact]

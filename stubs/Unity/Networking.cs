@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine.Networking
 {
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         public enum Result { InProgress, Success, ConnectionError, ProtocolError }
 
@@ -31,6 +31,11 @@ namespace UnityEngine.Networking
         public void SetRequestHeader(string name, string value)
         {
             request.Headers.TryAddWithoutValidation(name, value);
+        }
+
+        public void Dispose()
+        {
+            request.Dispose();
         }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
