@@ -47,7 +47,7 @@ namespace UnityEngine.Networking
         {
             try
             {
-                var response = await client.SendAsync(request);
+                using var response = await client.SendAsync(request);
                 downloadHandler.data = await response.Content.ReadAsByteArrayAsync();
                 result = response.IsSuccessStatusCode ? Result.Success : Result.ProtocolError;
                 error = response.IsSuccessStatusCode ? null : $"HTTP/1.1 {(int)response.StatusCode} {response.ReasonPhrase}";
