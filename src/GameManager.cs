@@ -220,8 +220,7 @@ public class GameManager : MonoBehaviour
         if (currentPlayer>0)
         {
             // Integer Random.Range excludes 6, giving six equally likely categories.
-            var i = Random.Range(0, 6);
-            switch (i)
+            switch (Random.Range(0, 6))
             {
                 case 0:
                     roundCategories = RoundCategories.LOWEST_YEAR;
