@@ -54,8 +54,7 @@ public class CanvasHandler : MonoBehaviour
 
     void KillButtons(CanvasGroup panel)
     {
-        var buttons = panel.transform.GetComponentsInChildren<Button>();
-        foreach (Button button in buttons)
+        foreach (Button button in panel.transform.GetComponentsInChildren<Button>())
         {
             button.interactable = false;
         }
@@ -63,8 +62,7 @@ public class CanvasHandler : MonoBehaviour
 
     void ActivateButtons(CanvasGroup panel)
     {
-        var buttons = panel.transform.GetComponentsInChildren<Button>();
-        foreach (Button button in buttons)
+        foreach (Button button in panel.transform.GetComponentsInChildren<Button>())
         {
             button.interactable = true;
         }

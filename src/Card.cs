@@ -76,8 +76,7 @@ public class Card : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IP
         }
         else
         {
-            var texture = DownloadHandlerTexture.GetContent(www);
-            cardImageRenderer.material.SetTexture("_BaseMap", texture);
+            cardImageRenderer.material.SetTexture("_BaseMap", DownloadHandlerTexture.GetContent(www));
         }
     }
 
