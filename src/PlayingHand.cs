@@ -28,7 +28,7 @@ public class PlayingHand : MonoBehaviour
 
                 // Shifts the row left by half its width; with 4 cards the offsets are -3.9, -1.3,
                 // 1.3 and 3.9.
-                child.DOMove(this.transform.position + this.transform.right * (i % CurrentNumberOfChidren) * 2.6f + this.transform.transform.right * -1.3f * (CurrentNumberOfChidren - 1), 0.5f+(i*0.05f));
+                child.DOMove(this.transform.position + this.transform.right * (i % CurrentNumberOfChidren) * 2.6f + this.transform.right * -1.3f * (CurrentNumberOfChidren - 1), 0.5f+(i*0.05f));
                 child.DOLocalRotateQuaternion(Quaternion.Euler(30, this.transform.localRotation.y, 0), 0.5f + (i * 0.05f));
 
                 i++;
